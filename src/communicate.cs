@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 public class Communicate {
-	const string ipAddress = "203.0.113.10";
+	static string ipAddress { get { return Environment.GetEnvironmentVariable("GAME_SERVER") ?? "203.0.113.10"; } }
 
 	const int ANNOUNCE_LIST_LENGTH = 8;
 
