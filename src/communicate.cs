@@ -217,6 +217,10 @@ public class Communicate {
 		this.ott = dataLoginResult.ott;
 		this.cs = dataLoginResult.cs;
 		
+		if (this.result == 1)
+		{
+			this.sessTime = DateTime.Now;
+		}
 		
 	}
 	
@@ -488,11 +492,12 @@ public class Communicate {
 		temp1 = temp1 ^ xor_key;
 		
 		char[] csumtemp = user_posted_csum.ToCharArray();
+		string hex = "0123456789ABCDEF";
 
-		temp1 = temp1 + ( (csumtemp[0] - '0') * 0x10 + csumtemp[6] - '0') * sig_key2 + sig_key3;
+		temp1 = temp1 + ( hex.IndexOf(csumtemp[0]) * 0x10 + hex.IndexOf(csumtemp[6]) ) * sig_key2 + sig_key3;
 		temp1 = temp1 & 0xffff;
 
-		int temp2 = (csumtemp[1] - '0') * 0x1000 + (csumtemp[2] - '0') * 0x100 + (csumtemp[3] - '0') * 0x10 + (csumtemp[4] - '0');
+		int temp2 = hex.IndexOf(csumtemp[1]) * 0x1000 + hex.IndexOf(csumtemp[2]) * 0x100 + hex.IndexOf(csumtemp[3]) * 0x10 + hex.IndexOf(csumtemp[4]);
 		
 		if (temp2 == temp1) {
 			result = true;

@@ -65,6 +65,14 @@ public class CommunicateTests
 	{
 		Communicate communicate = LoggedIn();
 		Assert.True(communicate.GetUserID() > 0);
+		Run(communicate.Login());
+		Assert.Equal(1, communicate.GetResult());
+		Assert.Equal(1, User(communicate).logins);
+
+		communicate.LoginForce();
+		Run(communicate.Login());
+		Assert.Equal(1, communicate.GetResult());
+		Assert.Equal(2, User(communicate).logins);
 
 		PlayerPrefs.SetString("guid", "never-registered");
 		Communicate stranger = new Communicate();
@@ -143,6 +151,16 @@ public class CommunicateTests
 		Run(communicate.GetContents(address + "cdn/missing.bin"));
 		Assert.True(communicate.GetContentsFinish);
 		Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "missing.bin")));
+	}
+
+	[Fact]
+	public void DiffChksumReadsHexDigits()
+	{
+		Communicate communicate = new Communicate();
+		Assert.True(communicate.diffChksum("{}", "06EEE000"));
+		Assert.True(communicate.diffChksum("{}", "A770E000"));
+		Assert.False(communicate.diffChksum("{}", "06EEF000"));
+		Assert.False(communicate.diffChksum("{}", "06EEE00"));
 	}
 
 	[Fact]
