@@ -88,10 +88,7 @@ public class GameServer
 			}
 			else
 			{
-				lock (this.users)
-				{
-					body = Encoding.UTF8.GetBytes(JsonMapper.ToJson(Answer(path, form)));
-				}
+				body = Encoding.UTF8.GetBytes(JsonMapper.ToJson(Answer(path, form)));
 			}
 			context.Response.OutputStream.Write(body, 0, body.Length);
 			context.Response.Close();
