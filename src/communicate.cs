@@ -103,13 +103,13 @@ public class Communicate {
 			return;
 		}
 		
-		GameObject collider = uiCamera.transform.FindChild("Collider").gameObject;
+		Transform collider = uiCamera.transform.FindChild("Collider");
 		if (collider == null)
 		{
 			return;
 		}
 		
-		collider.SetActive(enable);
+		collider.gameObject.SetActive(enable);
 	}
 	
 	public void Init()
@@ -180,7 +180,7 @@ public class Communicate {
 		this.result = 0;
 		this.err_cd = 0;
 		
-		if (this.sess != string.Empty
+		if (!string.IsNullOrEmpty(this.sess)
 		    &&
 		    this.sessTime.AddMinutes(30) > DateTime.Now)
 		{

@@ -74,7 +74,13 @@ public class CommunicateTests
 		Assert.Equal(1, communicate.GetResult());
 		Assert.Equal(2, User(communicate).logins);
 
+		// A refused login leaves no session to reuse.
 		PlayerPrefs.SetString("guid", "never-registered");
+		communicate.LoginForce();
+		Run(communicate.Login());
+		Run(communicate.Login());
+		Assert.Equal(0, communicate.GetResult());
+
 		Communicate stranger = new Communicate();
 		Run(stranger.Login());
 		Assert.Equal(0, stranger.GetResult());
