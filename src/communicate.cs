@@ -97,13 +97,13 @@ public class Communicate {
 	
 	public void SetCollider(bool enable)
 	{
-		GameObject uiCamera = GameObject.Find("UI Root");
-		if (uiCamera == null)
+		GameObject uiRoot = GameObject.Find("UI Root");
+		if (uiRoot == null)
 		{
 			return;
 		}
 		
-		Transform collider = uiCamera.transform.FindChild("Collider");
+		Transform collider = uiRoot.transform.FindChild("Collider");
 		if (collider == null)
 		{
 			return;
