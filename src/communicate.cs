@@ -141,17 +141,17 @@ public class Communicate {
 		
 		this.guid = System.Guid.NewGuid().ToString();
 		
-		wwwForm.AddField( "guid", this.guid.ToString() );
+		wwwForm.AddField( "guid", this.guid );
 		wwwForm.AddField( "platform_id", platform_id );
 		wwwForm.AddField( "version", version );
 		
 		DataResistQuery queryObject = new DataResistQuery();
-		queryObject.guid = this.guid.ToString();
+		queryObject.guid = this.guid;
 		queryObject.platform_id = platform_id;
 		queryObject.version = version;
 		string jsonQuery = JsonMapper.ToJson(queryObject);
 		
-		wwwForm.AddField( "cs", makeChksum(jsonQuery.ToString()) );
+		wwwForm.AddField( "cs", makeChksum(jsonQuery) );
 		
 		WWW gettext = new WWW( urlResist, wwwForm );
 		yield return gettext;
@@ -203,7 +203,7 @@ public class Communicate {
 		queryObject.intelligence = intelligence;
 		string jsonQuery = JsonMapper.ToJson(queryObject);
 		
-		wwwFormLogin.AddField( "cs", makeChksum(jsonQuery.ToString()) );
+		wwwFormLogin.AddField( "cs", makeChksum(jsonQuery) );
 		
 		WWW gettext = new WWW( urlLogin, wwwFormLogin );
 		yield return gettext;
@@ -258,7 +258,7 @@ public class Communicate {
 		queryObject.version = version;
 		string jsonQuery = JsonMapper.ToJson(queryObject);
 
-		wwwForm.AddField( "cs", makeChksum(jsonQuery.ToString()) );
+		wwwForm.AddField( "cs", makeChksum(jsonQuery) );
 
 		WWW gettext = new WWW( url, wwwForm );
 		yield return gettext;
@@ -324,7 +324,7 @@ public class Communicate {
 		queryObject.version = version;
 		string jsonQuery = JsonMapper.ToJson(queryObject);
 		
-		wwwForm.AddField( "cs", makeChksum(jsonQuery.ToString()) );
+		wwwForm.AddField( "cs", makeChksum(jsonQuery) );
 		
 		WWW gettext = new WWW( url, wwwForm );
 		yield return gettext;
@@ -358,7 +358,7 @@ public class Communicate {
 		queryObject.have_album = albumCount;
 		string jsonQuery = JsonMapper.ToJson(queryObject);
 		
-		wwwForm.AddField( "cs", makeChksum(jsonQuery.ToString()) );
+		wwwForm.AddField( "cs", makeChksum(jsonQuery) );
 		
 		WWW gettext = new WWW( url, wwwForm );
 		yield return gettext;
@@ -394,7 +394,7 @@ public class Communicate {
 		queryObject.cnt = 1;
 		string jsonQuery = JsonMapper.ToJson(queryObject);
 		
-		wwwForm.AddField( "cs", makeChksum(jsonQuery.ToString()) );
+		wwwForm.AddField( "cs", makeChksum(jsonQuery) );
 		
 		WWW gettext = new WWW( url, wwwForm );
 		yield return gettext;
@@ -429,7 +429,7 @@ public class Communicate {
 		queryObject.version = version;
 		string jsonQuery = JsonMapper.ToJson(queryObject);
 		
-		wwwFormPurchase.AddField( "cs", makeChksum(jsonQuery.ToString()) );
+		wwwFormPurchase.AddField( "cs", makeChksum(jsonQuery) );
 		
 		
 		string urlSavePurchase = "http://" + ipAddress + "/api/set_receipt_gp";
@@ -458,7 +458,7 @@ public class Communicate {
 		queryObject.version = version;
 		string jsonQuery = JsonMapper.ToJson(queryObject);
 		
-		wwwFormPurchase.AddField( "cs", makeChksum(jsonQuery.ToString()) );
+		wwwFormPurchase.AddField( "cs", makeChksum(jsonQuery) );
 		
 		
 		string urlSavePurchase = "http://" + ipAddress + "/api/set_receipt_as";
@@ -481,7 +481,7 @@ public class Communicate {
 		int xor_key = 0x4801;
 		int sig_key2 = 13;
 		int sig_key3 = 0x25F5;
-		int jsonlength = str_encoded_json.ToString().Length;
+		int jsonlength = str_encoded_json.Length;
 		int temp1 = 0;
 		char[] jsontemp = str_encoded_json.ToCharArray();
 		
